@@ -226,9 +226,9 @@ namespace LorleFen.Ppcm.Graphics {
 
 
 		private static void CreateFuzzyBandClippingRegion(System.Drawing.Graphics graphics, PpcmGraphicsLinearCoordinateTransformer transformer, double probabilityIntervalDisplayStandardDeviations, double probabilityIntervalStandardDeviations, double[] xValues, double[] yValuesMax, double[] yValuesMid, double[] yValuesMin) {
-			// The max-minus-mid offset is stretched by display sd over interval sd. For example, 3
-			// over 2 gives 1.5. The same offset is mirrored below mid, so yValuesMax, yValuesMid
-			// and xValues must be at least as long as xValues.
+			// The max-minus-mid offset above mid and the mid-minus-min offset below it are stretched
+			// by display sd over interval sd. For example, 3 over 2 gives 1.5. yValuesMax,
+			// yValuesMid and yValuesMin must be at least as long as xValues.
 			double scaleFactor = (probabilityIntervalDisplayStandardDeviations / probabilityIntervalStandardDeviations);
 
 			PointF[] pathPoints = new PointF[xValues.Length * 2];
@@ -244,7 +244,7 @@ namespace LorleFen.Ppcm.Graphics {
 			// The lower edge is walked backwards so the points form one closed outline instead of
 			// a crossing zigzag.
 			for(int i = xValues.Length - 1; i >= 0; i--) {
-				double offset = (yValuesMax[i] - yValuesMid[i]) * scaleFactor;
+				double offset = (yValuesMid[i] - yValuesMin[i]) * scaleFactor;
 				pathPoints[o] = transformer.DataPointToClientCoordinate(xValues[i], yValuesMid[i] - offset);
 				o++;
 			}
@@ -391,16 +391,15 @@ namespace LorleFen.Ppcm.Graphics {
 		public PpcmGraphicsLinearCoordinateTransformer(PpcmRectangleD dataBoundary, PpcmRectangleD coordinateBoundary) {
 			this.xScaleFactor = coordinateBoundary.Width / dataBoundary.Width;
 			// Data y grows upward while screen y grows downward, so the scale is negated. With
-			// data Top=10, Height=10 and client Top=0, Height=100, data y=10 maps to client 0 and
-			// data y=0 maps to client 100.
+			// data Top=10, Height=10 and client Top=0, Height=100, data y=10 maps to client 100 and
+			// data y=20 maps to client 0.
 			this.yScaleFactor = -(coordinateBoundary.Height / dataBoundary.Height); // y is flipped
 			// This makes data Left land on client Left. With data Left=5, Width=10 and client
 			// Left=100, Width=200, x=5 maps to 100 and x=15 maps to 300.
 			this.xOffset = coordinateBoundary.Left - ((double)coordinateBoundary.Width /(double)dataBoundary.Width) *  dataBoundary.X;
-			// This offset sends data y equal to dataBoundary.Y to client Top and data y equal to Y
-			// minus Height to client Bottom, so dataBoundary.Y is read as the highest data value,
-			// not the lowest.
-			this.yOffset = coordinateBoundary.Bottom + ((double)coordinateBoundary.Height / (double)dataBoundary.Height) * (dataBoundary.Y - dataBoundary.Height); // y is flipped
+			// This offset sends data y equal to dataBoundary.Y (its Top) to client Bottom and data y
+			// equal to its Bottom to client Top, so dataBoundary.Y is read as the lowest data value.
+			this.yOffset = coordinateBoundary.Bottom + ((double)coordinateBoundary.Height / (double)dataBoundary.Height) * dataBoundary.Y; // y is flipped
 		}
 
 		public PointF DataPointToClientCoordinate(double x, double y) {
