@@ -209,7 +209,7 @@ namespace LorleFen.Ppcm.Graphics {
 
 			// A LinearGradientBrush cannot be built from two equal points, so a zero-width bar
 			// draws nothing.
-			if(tmpBlendStart.Equals(start)) { return; }
+			if(tmpBlendStart.Equals(start)) { tmpPath.Dispose(); return; }
 			tmpBrush = new LinearGradientBrush(tmpBlendStart,start,backColor,foreColor);
 			try {
 				if(blend != null) {
@@ -221,6 +221,7 @@ namespace LorleFen.Ppcm.Graphics {
 			    graphics.FillPath(tmpBrush,tmpPath);
 			} finally {
 				if(tmpBrush != null) {tmpBrush.Dispose();}
+				tmpPath.Dispose();
 			}
 		}
 
@@ -252,11 +253,12 @@ namespace LorleFen.Ppcm.Graphics {
 			//Create the graphics path
 			GraphicsPath path = new GraphicsPath();
 			path.StartFigure();
-			path.AddLines(pathPoints);
+			if(pathPoints.Length > 0) path.AddLines(pathPoints);
 			path.CloseFigure();
 
 			//Clip 'graphics' to 'path'
 			graphics.SetClip(path, CombineMode.Intersect);
+			path.Dispose();
 		}
 
 		public static void DrawFuzzyPredictionIntervalBand(
