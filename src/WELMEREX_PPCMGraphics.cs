@@ -46,7 +46,7 @@ namespace LorleFen.Ppcm.Graphics {
 		/// </summary>
 		/// <param name="radians">Angle in radians</param>
 		/// <returns>Angle in degrees</returns>
-		public static double RadToDeg(double radians) { return (radians * 57.29577951308232); }
+		public static double RadToDeg(double radians) { return (radians * (180 / Math.PI)); }
 
 		/// <summary>
 		/// Converts the specified degrees value to radians
