@@ -398,10 +398,10 @@ namespace LorleFen.Ppcm.Graphics {
 			this.yScaleFactor = -(coordinateBoundary.Height / dataBoundary.Height); // y is flipped
 			// This makes data Left land on client Left. With data Left=5, Width=10 and client
 			// Left=100, Width=200, x=5 maps to 100 and x=15 maps to 300.
-			this.xOffset = coordinateBoundary.Left - ((double)coordinateBoundary.Width /(double)dataBoundary.Width) *  dataBoundary.X;
+			this.xOffset = coordinateBoundary.Left - (coordinateBoundary.Width / dataBoundary.Width) * dataBoundary.X;
 			// This offset sends data y equal to dataBoundary.Y (its Top) to client Bottom and data y
 			// equal to its Bottom to client Top, so dataBoundary.Y is read as the lowest data value.
-			this.yOffset = coordinateBoundary.Bottom + ((double)coordinateBoundary.Height / (double)dataBoundary.Height) * dataBoundary.Y; // y is flipped
+			this.yOffset = coordinateBoundary.Bottom + (coordinateBoundary.Height / dataBoundary.Height) * dataBoundary.Y; // y is flipped
 		}
 
 		public PointF DataPointToClientCoordinate(double x, double y) {
@@ -415,12 +415,11 @@ namespace LorleFen.Ppcm.Graphics {
 		public RectangleF DataPointToClientCoordinate(RectangleF rectangle) {
 			PointF upperLeftPoint = this.DataPointToClientCoordinate(rectangle.Left, rectangle.Top);
 			PointF bottomRightPoint = this.DataPointToClientCoordinate(rectangle.Right, rectangle.Bottom);
-			RectangleF coordinate = new RectangleF(
+			return new RectangleF(
 				upperLeftPoint,
 				new SizeF(
 					bottomRightPoint.X - upperLeftPoint.X,
 					bottomRightPoint.Y - upperLeftPoint.Y));
-			return coordinate;
 		}
 	} // class PpcmGraphicsLinearCoordinateTransformer
 } // namespace LorleFen.Ppcm.Graphics
