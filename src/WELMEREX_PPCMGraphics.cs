@@ -398,10 +398,10 @@ namespace LorleFen.Ppcm.Graphics {
 			this.yScaleFactor = -(coordinateBoundary.Height / dataBoundary.Height); // y is flipped
 			// This makes data Left land on client Left. With data Left=5, Width=10 and client
 			// Left=100, Width=200, x=5 maps to 100 and x=15 maps to 300.
-			this.xOffset = coordinateBoundary.Left - (coordinateBoundary.Width / dataBoundary.Width) * dataBoundary.X;
+			this.xOffset = coordinateBoundary.Left - this.xScaleFactor * dataBoundary.X;
 			// This offset sends data y equal to dataBoundary.Y (its Top) to client Bottom and data y
 			// equal to its Bottom to client Top, so dataBoundary.Y is read as the lowest data value.
-			this.yOffset = coordinateBoundary.Bottom + (coordinateBoundary.Height / dataBoundary.Height) * dataBoundary.Y; // y is flipped
+			this.yOffset = coordinateBoundary.Bottom - this.yScaleFactor * dataBoundary.Y; // y is flipped
 		}
 
 		public PointF DataPointToClientCoordinate(double x, double y) {
